@@ -36,7 +36,7 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
         /// <summary>
         /// Only node, link and catchment feature classes map; every other class gives None.
         /// </summary>
-        public static NetElementType Convert2NetType(Res1DGisId.Res1DFeatureClassType geoType)
+        public static NetElementType Convert2NetType(this Res1DGisId.Res1DFeatureClassType geoType)
         {
             var defType = NetElementType.None;
 
@@ -60,7 +60,7 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
         /// Matching is exact and case-sensitive. "Overflow Weir" and "Weir" both become Weir, and
         /// any other text gives None.
         /// </summary>
-        public static NetElementType Convert2NetType(string structType)
+        public static NetElementType Convert2NetType(this string structType)
         {
             var netElementType = NetElementType.None;
 
