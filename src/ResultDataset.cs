@@ -389,10 +389,9 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
             foreach (var id in res1.TsDataService.GetIds())
             {
                 
-                    // Ids are ';'-separated and field 1 must parse as a NetElementType name,
-                    // ignoring case; an id with fewer fields or an unknown type name throws and
-                    // ends the whole comparison.
-                    var type = ((NetElementType)Enum.Parse(typeof(NetElementType), id.Split(';')[1], true));
+                    // The element type is the series id's Res1DNetElementType, mapped to its
+                    // NetElementType; an id that doesn't parse throws and ends the whole comparison.
+                    var type = Res1DTimeSeriesId.Parse(id).Type.GetNetElementType();
 
                 switch(type.ToString())
                 {
@@ -403,11 +402,11 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
                     case "Link":
                     case "Pump":
                     case "Weir":
-                        // Reach ids are keyed by the text before the last '-' plus field 3, so
-                        // reach series from the two files pair up even where the part after that
-                        // '-' differs. An id without '-' makes LastIndexOf return -1 and Substring
-                        // throw.
-                        ids1[id] = id.Substring(0, id.LastIndexOf("-", StringComparison.Ordinal)) + ";" + id.Split(';')[3];
+                        // Reach ids are keyed by the text before the last '-' plus field 5, the
+                        // chainage, so each grid point pairs with the one of the same chainage in
+                        // the other file even where the part after that '-' differs. An id without
+                        // '-' makes LastIndexOf return -1 and Substring throw.
+                        ids1[id] = id.Substring(0, id.LastIndexOf("-", StringComparison.Ordinal)) + ";" + id.Split(';')[5];
                         break;
                     default:
                         continue;
@@ -418,7 +417,7 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
             foreach (var id in res2.TsDataService.GetIds())
             {
                 
-                    var type = ((NetElementType)Enum.Parse(typeof(NetElementType), id.Split(';')[1], true));
+                    var type = Res1DTimeSeriesId.Parse(id).Type.GetNetElementType();
 
                 switch(type.ToString())
                 {
@@ -432,7 +431,7 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
                         // The key is built the same way as for the first file, but here it maps
                         // back to the full id in the second file, so ids2[ids1[x]] gives the
                         // matching id there. If two ids reduce to the same key, the last one wins.
-                        var str = id.Substring(0, id.LastIndexOf("-", StringComparison.Ordinal)) + ";" + id.Split(';')[3];
+                        var str = id.Substring(0, id.LastIndexOf("-", StringComparison.Ordinal)) + ";" + id.Split(';')[5];
                         ids2[str] = id;
                         break;
                     default:
@@ -446,7 +445,7 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
             foreach (var ts in res1.TsDataService.GetAll())
             {
                 var itemType = (eumItem)Enum.Parse(typeof(eumItem), ts.Metadata["ItemType"].ToString(), true);
-                var nettype = (NetElementType)Enum.Parse(typeof(NetElementType), ts.Id.Split(';')[1], true);
+                var nettype = Res1DTimeSeriesId.Parse(ts.Id).Type.GetNetElementType();
                 // A series is kept only when some filter entry has the same EUM item and the same
                 // element type. A null filter keeps every series, while an empty list removes them
                 // all.
