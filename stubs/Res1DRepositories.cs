@@ -77,7 +77,7 @@ namespace LANNOLOR.Services.Provider.MIKE
                 .Select(q => new Res1DTimeStepId(q.Type, q.Id, q.Item, q.Unit).ToString()).ToList();
             data.Values = data.Values.Where(v => served.Contains(StepIdOf(v.Key))).ToDictionary(v => v.Key, v => v.Value);
 
-            IEnumerable<int> steps = Enumerable.Range(0, data.TimesList.Count).ToList();
+            IList<int> steps = Enumerable.Range(0, data.TimesList.Count).ToList();
             foreach (var token in tokens.Where(t => t.StartsWith("P(") || t.StartsWith("I(")))
             {
                 var arguments = Arguments(token);
@@ -93,7 +93,7 @@ namespace LANNOLOR.Services.Provider.MIKE
                     steps = steps.Where((k, i) => i % every == 0).ToList();
                 }
             }
-            data.KeepSteps(steps.ToList());
+            data.KeepSteps(steps);
             return data;
         }
 
@@ -267,9 +267,9 @@ namespace LANNOLOR.Services.Provider.MIKE
             header.Metadata["NumOfTimeSteps"] = Data.TimesList.Count;
             header.Metadata["StartTime"] = Data.TimesList.First();
             header.Metadata["EndTime"] = Data.TimesList.Last();
+            Func<ResultQuantity, IQuantity> toQuantity = q => new Quantity(q.Id, new eumQuantity(q.Item, q.Unit));
             foreach (var quantities in Data.Quantities.GroupBy(q => q.Type))
             {
-                Func<ResultQuantity, IQuantity> toQuantity = q => new Quantity(q.Id, new eumQuantity(q.Item, q.Unit));
                 header.Features.Add(new Feature { AttributeValues = {
                     ["ElementType"] = quantities.Key,
                     ["Quantities"] = quantities.Select(toQuantity).ToArray(),

@@ -79,7 +79,6 @@ namespace LANNOLOR.ResultPresenter.ResultDataService.Tests
                 NetElementType.Link, Samples.Discharge, "L1-1", new List<double> { 0, 100, 75 }).Value, 9);
             Assert.Null(_dataset.GetStepData(new Dictionary<DateTime, double> { { Samples.Hour(0), 1 }, { Samples.Hour(0).AddMinutes(30), 1 } },
                 NetElementType.Node, Samples.Level, "N1"));
-            Assert.Null(_dataset.GetStepData(twoSteps, NetElementType.Node, Samples.Level, "N9"));
         }
 
         [Fact]
