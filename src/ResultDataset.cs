@@ -441,7 +441,7 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
 
             // Each series of the first file either ends with its values replaced by differences,
             // or is removed from the copy and logged. Series whose type is skipped above have no
-            // entry in ids1, so the ids1 lookup on them throws KeyNotFoundException.
+            // entry in ids1, and are removed and logged as nonexisting.
             foreach (var ts in res1.TsDataService.GetAll())
             {
                 var itemType = (eumItem)Enum.Parse(typeof(eumItem), ts.Metadata["ItemType"].ToString(), true);
@@ -458,7 +458,7 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
    
                 // The checks short-circuit in this order, so each dictionary lookup only runs
                 // after the check before it has passed.
-                if(!res1.TsDataService.Exists(ts.Id) || !ids2.ContainsKey(ids1[ts.Id]) ||
+                if(!res1.TsDataService.Exists(ts.Id) || !ids1.ContainsKey(ts.Id) || !ids2.ContainsKey(ids1[ts.Id]) ||
                     !res2.TsDataService.Exists(ids2[ids1[ts.Id]]))
                 {
                     removable.Remove(ts.Id);
@@ -493,12 +493,7 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
                 }
                 tsList.Add(tsTemp);
             }
-            try
-            {
-                removable.Update(tsList);
-            }
-            catch (Exception)
-            {}
+            removable.Update(tsList);
 
             if (resDataset.TsDataService.GetIds().Any())
             {

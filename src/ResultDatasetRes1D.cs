@@ -283,9 +283,9 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
 				return null;
 
 			var statisticData = _getStatisticData(nType, q, sType);
-			// A cached entry is reused only when it already holds every requested data item;
-			// otherwise the missing items are computed and the cache is read again.
-			if (statisticData != null && (statisticData.DataItems & dItems) == dItems)
+			// A cached entry is reused only without feature ids and when it already holds every
+			// requested data item; otherwise the items are computed and the cache is read again.
+			if (statisticData != null && (fIds == null || fIds.Count < 1) && (statisticData.DataItems & dItems) == dItems)
 				return statisticData;
 
 			// With no feature ids the statistics come from the repositories' precomputed values;
@@ -300,6 +300,9 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
 
 		protected void _CreateStatisticValue(NetElementType nType, Mike1D.Generic.IQuantity q, StatisticData.DataItem dItems)
 		{
+			// Entries computed for feature ids carry no data items; they are dropped, not filled.
+			foreach (var sData in _statisticDataCache.Where(sData => sData.NetType == nType && sData.Q.Equals(q) && sData.DataItems == 0).ToList())
+				_statisticDataCache.Remove(sData);
 			var sDataMin = _getStatisticData(nType, q, StatisticType.Min);
 			var sDataMax = _getStatisticData(nType, q, StatisticType.Max);
 			var sDataAvg = _getStatisticData(nType, q, StatisticType.Avg);
@@ -359,8 +362,8 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
 				sDataAvg.DataItems |= StatisticData.DataItem.SpatialDistribution;
 			}
 
-			// Only Min and Max receive a global value here; the Avg entry's GlobalValue is not set
-			// on this path.
+			// The Avg entry's global value is the mean of the per-series averages, as with feature
+			// ids.
 			if ((sDataMin.DataItems & StatisticData.DataItem.GlobalValue) !=
 					  StatisticData.DataItem.GlobalValue &&
 					 (dItems & StatisticData.DataItem.GlobalValue) ==
@@ -371,8 +374,12 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
 				var pair = pairs.First((g) => ProviderMikeHelper.Match(g.Key, nType.GetRes1DNetType(), q)).Value;
 				sDataMin.GlobalValue = pair.Min;
 				sDataMax.GlobalValue = pair.Max;
+				sDataAvg.GlobalValue = TSRepository.ResultDataStatistics
+					.Where(p => ProviderMikeHelper.GetMatchedId(p.Key, nType.GetRes1DNetType(), q).IsValid())
+					.Average(p => p.Value.Sum / dtCount);
 				sDataMin.DataItems |= StatisticData.DataItem.GlobalValue;
 				sDataMax.DataItems |= StatisticData.DataItem.GlobalValue;
+				sDataAvg.DataItems |= StatisticData.DataItem.GlobalValue;
 			}
 		}
 
@@ -428,11 +435,10 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
 						_liveTimeAxes = new List<DateTime>(ts.Data.DateTimes);
 					var dtt = ts.Data.Minimum();
 					if (dtt < elamin && dtt != null) elamin = (double)dtt;
-					// Chainage is matched by position, so elementChainages must line up with the
-					// series order; a null series still consumes no slot because nulls are
-					// filtered first. Without chainages the key is NaN, so at most one entry per
+					// Chainage is the one whose series id this series has, so a null series before it
+					// shifts nothing. Without chainages the key is NaN, so at most one entry per
 					// element fits.
-					var chainage = elementChainages != null ? elementChainages[elacount - 1] : double.NaN;
+					var chainage = elementChainages != null ? elementChainages[equipments.IndexOf(ts.Id)] : double.NaN;
 					if (dtt != null) gridEntryMin.Add(chainage, (double)dtt);
 					dtt = ts.Data.Maximum();
 					if (dtt > elamax && dtt != null) elamax = (double)dtt;
@@ -454,8 +460,10 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
 			// with no series avgCount is 0 and the result is NaN.
 			avgData.GlobalValue = avg / avgCount;
 
-			// Results are appended without removing earlier entries, so _getStatisticData returns
-			// the first entry added for the same key.
+			// Earlier entries for the same type and quantity are replaced, so _getStatisticData
+			// returns these results and not those of other feature ids.
+			foreach (var sData in _statisticDataCache.Where(sData => sData.NetType == nType && sData.Q.Equals(q)).ToList())
+				_statisticDataCache.Remove(sData);
 			_statisticDataCache.Add(minData);
 			_statisticDataCache.Add(maxData);
 			_statisticDataCache.Add(avgData);

@@ -79,6 +79,35 @@ namespace LANNOLOR.ResultPresenter.ResultDataService.Tests
         }
 
         [Fact]
+        public void RemovesAndLogsSeriesOfATypeThatIsNotPaired()
+        {
+            const string orifice = "Discharge;eumIDischarge;eumUm3PerSec;Orifice;O1-1;0";
+            File.WriteAllText(_first, File.ReadAllText(_first)
+                .Replace("\"Quantities\": [", "\"Quantities\": [{\"Type\": \"Orifice\", \"Id\": \"Discharge\", \"Item\": \"eumIDischarge\", \"Unit\": \"eumUm3PerSec\"},")
+                .Replace("\"Values\": {", "\"Values\": {\"" + orifice + "\": [1, 2, 3, 4, 5],"));
+
+            Compare(0, 0, 1);
+
+            Assert.Null(new ResultDatasetRes1D(_target).TsDataService.Get(orifice));
+            Assert.Contains("Nonexisting; " + orifice, File.ReadAllLines(Path.ChangeExtension(_target, ".log")));
+            Assert.Equal(1.0 - 2.0, Difference(Samples.NodeSeries)[0]);
+        }
+
+        [Fact]
+        public void ThrowsWhenTheDifferencesCannotBeWritten()
+        {
+            // Derived series are served only when asked for, so the copy, opened plainly, can't take them.
+            var first = new ResultDatasetRes1D(_first);
+            var second = new ResultDatasetRes1D(_first);
+            foreach (var dataset in new[] { first, second })
+            {
+                dataset.SetTsFilter(default(DateTime), default(DateTime), 0, dataset.GetTsItemSet().Where(i => i.Q.Id == "FlowVelocity").ToList());
+            }
+
+            Assert.ThrowsAny<Exception>(() => first.CompareResults(second, 0, 0, 1, _target));
+        }
+
+        [Fact]
         public void KeepsOnlyTheFilteredTimeStepsInTheCopy()
         {
             Compare(0, 0, 1, null, new List<DateTime> { Samples.Hour(0), Samples.Hour(3) });

@@ -97,6 +97,11 @@ namespace LANNOLOR.ResultPresenter.ResultDataService.Tests
             var avg = _dataset.GetTimeSeriesStatistic(null, null, NetElementType.Node, Samples.Level, StatisticType.Avg,
                 DataItem.SpatialDistribution);
             Assert.Equal(10.0 / 5, avg.IndividualGridValue["N1"][double.NaN], 9);
+            avg = _dataset.GetTimeSeriesStatistic(null, null, NetElementType.Node, Samples.Level, StatisticType.Avg);
+            Assert.Equal((2.0 + 2.4 + 0.64) / 3, avg.GlobalValue, 9);
+            Assert.Equal(0.64, _dataset.GetTimeSeriesStatistic(new[] { "N3" }, null, NetElementType.Node, Samples.Level, StatisticType.Avg).GlobalValue, 9);
+            Assert.Equal(0.9, _dataset.GetTimeSeriesStatistic(null, null, NetElementType.Node, Samples.Level, StatisticType.Max,
+                DataItem.SpatialDistribution).IndividualGridValue["N3"][double.NaN]);
         }
 
         [Fact]
@@ -110,6 +115,8 @@ namespace LANNOLOR.ResultPresenter.ResultDataService.Tests
             Assert.Equal(0.3, min.IndividualGridValue["L1-1"][100]);
             var avg = _dataset.GetTimeSeriesStatistic(new[] { "N1", "N3" }, chainages, NetElementType.Node, Samples.Level, StatisticType.Avg);
             Assert.Equal((2.0 + 0.64) / 2, avg.GlobalValue, 9);
+            avg = _dataset.GetTimeSeriesStatistic(new[] { "N2" }, chainages, NetElementType.Node, Samples.Level, StatisticType.Avg);
+            Assert.Equal(2.4, avg.GlobalValue, 9);
         }
     }
 }
