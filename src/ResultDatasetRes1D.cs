@@ -21,7 +21,7 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
 
 		private readonly TimeStepDataPackageList _tsStepDataCache;
 		private readonly Dictionary<string, ResultData> _externalCache;
-		private readonly IList<StatisticData> _statisticDataCache;
+		private readonly List<StatisticData> _statisticDataCache;
 
 		protected Res1DTimeStepServer StepRepository;
 		protected Res1DTimeSeriesRepository TSRepository;
@@ -301,8 +301,7 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
 		protected void _CreateStatisticValue(NetElementType nType, Mike1D.Generic.IQuantity q, StatisticData.DataItem dItems)
 		{
 			// Entries computed for feature ids carry no data items; they are dropped, not filled.
-			foreach (var sData in _statisticDataCache.Where(sData => sData.NetType == nType && sData.Q.Equals(q) && sData.DataItems == 0).ToList())
-				_statisticDataCache.Remove(sData);
+			_statisticDataCache.RemoveAll(sData => sData.NetType == nType && sData.Q.Equals(q) && sData.DataItems == 0);
 			var sDataMin = _getStatisticData(nType, q, StatisticType.Min);
 			var sDataMax = _getStatisticData(nType, q, StatisticType.Max);
 			var sDataAvg = _getStatisticData(nType, q, StatisticType.Avg);
@@ -462,8 +461,7 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
 
 			// Earlier entries for the same type and quantity are replaced, so _getStatisticData
 			// returns these results and not those of other feature ids.
-			foreach (var sData in _statisticDataCache.Where(sData => sData.NetType == nType && sData.Q.Equals(q)).ToList())
-				_statisticDataCache.Remove(sData);
+			_statisticDataCache.RemoveAll(sData => sData.NetType == nType && sData.Q.Equals(q));
 			_statisticDataCache.Add(minData);
 			_statisticDataCache.Add(maxData);
 			_statisticDataCache.Add(avgData);
