@@ -167,9 +167,9 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
 
         public static bool ContainsRes1DId(this TsItemSet tsItem, Res1DTimeSeriesId tsRepositoryId)
         {
-            var t1 = (tsRepositoryId.Type).GetNetElementType();
+            var netType = (tsRepositoryId.Type).GetNetElementType();
             // The quantity must agree on its id, EUM unit and EUM item, not only on the item.
-            return (tsItem.NetType == t1) && (tsItem.Q.Id == tsRepositoryId.Quantity.Id)
+            return (tsItem.NetType == netType) && (tsItem.Q.Id == tsRepositoryId.Quantity.Id)
                    && (tsItem.Q.EumQuantity.Unit == tsRepositoryId.Quantity.EumQuantity.Unit)
                    && (tsItem.Q.EumQuantity.Item == tsRepositoryId.Quantity.EumQuantity.Item);
         }
@@ -431,8 +431,8 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
                         // The key is built the same way as for the first file, but here it maps
                         // back to the full id in the second file, so ids2[ids1[x]] gives the
                         // matching id there. If two ids reduce to the same key, the last one wins.
-                        var str = id.Substring(0, id.LastIndexOf("-", StringComparison.Ordinal)) + ";" + id.Split(';')[5];
-                        ids2[str] = id;
+                        var key = id.Substring(0, id.LastIndexOf("-", StringComparison.Ordinal)) + ";" + id.Split(';')[5];
+                        ids2[key] = id;
                         break;
                     default:
                         continue;
@@ -507,7 +507,7 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
         public static string CreateUniqueFileName(string path)
         {
             var directoryName = Path.GetDirectoryName(path) ?? string.Empty;
-            var fileNameWithout = Path.GetFileNameWithoutExtension(path);
+            var fileNameWithoutExtension = Path.GetFileNameWithoutExtension(path);
             var extension = Path.GetExtension(path);
 
             var index = 1;
@@ -516,7 +516,7 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
             // the path is already free, it is returned unchanged.
             while(File.Exists(newPath))
             {
-                path = string.Format("{0}({1}){2}", fileNameWithout, index, extension);
+                path = string.Format("{0}({1}){2}", fileNameWithoutExtension, index, extension);
                 newPath = Path.Combine(directoryName, path);
                 index++;
             }

@@ -9,34 +9,34 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
 	/// </summary>
 	public class ResultDatasetContainer : BaseDiscreteRepository<IResultDataset, string>, IUpdatableRepository<IResultDataset, string>
 	{
-		private readonly IDictionary<string, IResultDataset> _rDateset;
+		private readonly IDictionary<string, IResultDataset> _datasets;
 		public ResultDatasetContainer()
 		{
-			_rDateset = new Dictionary<string, IResultDataset>();
+			_datasets = new Dictionary<string, IResultDataset>();
 		}
 
 		public override IEnumerable<IResultDataset> GetAll()
 		{
-			return _rDateset.Values;
+			return _datasets.Values;
 		}
 
 		public void Add(IResultDataset entity)
 		{
 			// Throws if a dataset with the same Id is already held; use Update to replace one.
-			_rDateset.Add(entity.Id, entity);
+			_datasets.Add(entity.Id, entity);
 		}
 
 		public void Remove(string id)
 		{
-			_rDateset.Remove(id);
+			_datasets.Remove(id);
 		}
 
 		public void Update(IResultDataset entity)
 		{
 			// An Id that is not already held is ignored rather than added.
-			if (_rDateset.ContainsKey(entity.Id))
+			if (_datasets.ContainsKey(entity.Id))
 			{
-				_rDateset[entity.Id] = entity;
+				_datasets[entity.Id] = entity;
 			}
 		}
 	}

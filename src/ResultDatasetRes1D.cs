@@ -413,10 +413,10 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
 				}
 				var timeseries = equipments.Select(tsService.Get);
 
-				var elamin = double.MaxValue;
-				var elamax = double.MinValue;
-				var elaavg = 0.0;
-				var elacount = 0;
+				var elementMin = double.MaxValue;
+				var elementMax = double.MinValue;
+				var elementAvgSum = 0.0;
+				var elementCount = 0;
 
 				var gridEntryMin = new Dictionary<double, double>();
 				// Adding an fId that appears twice in fIds throws, since each fId gets one entry
@@ -428,30 +428,30 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
 				avgData.IndividualGridValue.Add(fId, gridEntryAvg);
 				foreach (var ts in timeseries.Where(ts => ts != null))
 				{
-					elacount++;
+					elementCount++;
 					// The first loaded series also seeds the live time axis when none is held yet.
 					if (_liveTimeAxes == null)
 						_liveTimeAxes = new List<DateTime>(ts.Data.DateTimes);
-					var dtt = ts.Data.Minimum();
-					if (dtt < elamin && dtt != null) elamin = (double)dtt;
+					var value = ts.Data.Minimum();
+					if (value < elementMin && value != null) elementMin = (double)value;
 					// Chainage is the one whose series id this series has, so a null series before it
 					// shifts nothing. Without chainages the key is NaN, so at most one entry per
 					// element fits.
 					var chainage = elementChainages != null ? elementChainages[equipments.IndexOf(ts.Id)] : double.NaN;
-					if (dtt != null) gridEntryMin.Add(chainage, (double)dtt);
-					dtt = ts.Data.Maximum();
-					if (dtt > elamax && dtt != null) elamax = (double)dtt;
-					if (dtt != null) gridEntryMax.Add(chainage, (double)dtt);
-					dtt = ts.Data.Average();
-					if (dtt != null) elaavg += (double)dtt;
-					if (dtt != null) gridEntryAvg.Add(chainage, (double)dtt);
+					if (value != null) gridEntryMin.Add(chainage, (double)value);
+					value = ts.Data.Maximum();
+					if (value > elementMax && value != null) elementMax = (double)value;
+					if (value != null) gridEntryMax.Add(chainage, (double)value);
+					value = ts.Data.Average();
+					if (value != null) elementAvgSum += (double)value;
+					if (value != null) gridEntryAvg.Add(chainage, (double)value);
 				}
-				avgCount += elacount;
-				if (max < elamax)
-					max = elamax;
-				if (min > elamin)
-					min = elamin;
-				avg += elaavg;
+				avgCount += elementCount;
+				if (max < elementMax)
+					max = elementMax;
+				if (min > elementMin)
+					min = elementMin;
+				avg += elementAvgSum;
 			}
 			minData.GlobalValue = min;
 			maxData.GlobalValue = max;
@@ -492,9 +492,9 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
 			var tsItems = new List<TsItemSet>();
 
 			var header = GetHeaderInfo();// Store the header
-			foreach (var reach in header.Features)
+			foreach (var feature in header.Features)
 			{
-				var resultAttributes = reach.AttributeValues;
+				var resultAttributes = feature.AttributeValues;
 				var elementType = (Res1DNetElementType)resultAttributes["ElementType"];
 				var quantities = (IQuantity[])resultAttributes["Quantities"];
 				// Without an IsDerived entry every quantity is treated as measured.
@@ -504,8 +504,8 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
 
 				for (var i = 0; i < quantities.Length; i++)
 				{
-					var vecs = isDerived[i];
-					var isDerivedQuantity = vecs != null && vecs.Count > 0;
+					var sourceQuantities = isDerived[i];
+					var isDerivedQuantity = sourceQuantities != null && sourceQuantities.Count > 0;
 					var nType = elementType.GetNetElementType();
 					var item = TsItemSet.CreateType2D(nType, quantities[i],
 													   isDerivedQuantity
@@ -516,7 +516,7 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
 					{
 						// Dependencies are resolved only against items already added, so a derived
 						// quantity links just to sources listed before it.
-						foreach (var tsItemSet in vecs.Select(
+						foreach (var tsItemSet in sourceQuantities.Select(
 							q => tsItems.FirstOrDefault(it => it.Q.Equals(q) && it.NetType == nType))
 							.Where(tsItemSet => tsItemSet != null))
 						{
@@ -558,10 +558,10 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
 			if (_liveTimeAxes != null)
 				return _liveTimeAxes;
 
-			var ids = TsDataService.GetIds().FirstOrDefault();
-			if (!string.IsNullOrEmpty(ids))
+			var firstId = TsDataService.GetIds().FirstOrDefault();
+			if (!string.IsNullOrEmpty(firstId))
 			{
-				var ts = TsDataService.Get(ids);
+				var ts = TsDataService.Get(firstId);
 				_liveTimeAxes = new List<DateTime>(ts.Data.DateTimes);
 				return _liveTimeAxes;
 			}

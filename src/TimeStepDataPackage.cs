@@ -24,27 +24,27 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
         /// Rebuilds the whole list when any requested time step is missing for this quantity and
         /// element type; returns true only then. Extra cached steps alone never trigger a rebuild.
         /// </summary>
-        public bool SetIfDifferent(IList<DateTime> dtList, IQuantity e, NetElementType t)
+        public bool SetIfDifferent(IList<DateTime> dtList, IQuantity q, NetElementType t)
         {
-            bool fFlag = false;
+            bool isDifferent = false;
             foreach(var dt in dtList)
             {
-                if(!this.Any(p => p.StepDateTime == dt && Equals(p.Q, e) && p.NetType == t))
+                if(!this.Any(p => p.StepDateTime == dt && Equals(p.Q, q) && p.NetType == t))
                 {
-                    fFlag = true;
+                    isDifferent = true;
                 }
             }
-            if(fFlag)
+            if(isDifferent)
             {
                 Clear();
                 foreach (var dt in dtList)
                 {
                     // New packages carry no step data yet; it must be filled before GetStepValue,
                     // which reads TSStepData.
-                    Add(new TimeStepDataPackage(dt, e, t));
+                    Add(new TimeStepDataPackage(dt, q, t));
                 }
             }
-            return fFlag;
+            return isDifferent;
         }
 
         /// <summary>
@@ -84,22 +84,22 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
         public NetElementType NetType { get; set; }
         public TimeStep<string, Res1DTimeStepData> TSStepData { get; set; }
 
-        public TimeStepDataPackage(DateTime dt, IQuantity e = null, NetElementType t = default(NetElementType), TimeStep<string, Res1DTimeStepData> data = null)
+        public TimeStepDataPackage(DateTime dt, IQuantity q = null, NetElementType t = default(NetElementType), TimeStep<string, Res1DTimeStepData> data = null)
         {
-            Q = e;
+            Q = q;
             NetType = t;
             StepDateTime = dt;
             TSStepData = data;
         }
 
-        public bool SetIfDifferent(DateTime dt, IQuantity e, NetElementType t)
+        public bool SetIfDifferent(DateTime dt, IQuantity q, NetElementType t)
         {
-            if(Equals(Q, e) && StepDateTime == dt && NetType == t)
+            if(Equals(Q, q) && StepDateTime == dt && NetType == t)
             {
                 return false;
             }
 
-            Q = e;
+            Q = q;
             NetType = t;
             StepDateTime = dt;
             return true;
