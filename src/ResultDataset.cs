@@ -103,8 +103,7 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
         {
             // This is a reverse lookup over the map. Types not in it, and None itself, return
             // default(NetElementType), which is None only if None is the enum's zero value.
-            return _elementTypeDic.Select(t => t)
-                .Where(t => t.Value.Equals(geoType))
+            return _elementTypeDic.Where(t => t.Value.Equals(geoType))
                 .Select(t => t.Key)
                 .FirstOrDefault();
         }
@@ -148,7 +147,7 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
             // needs the same element type and quantity. Any other file type never matches.
             if (fileType == TsFileType.Dfs0)
             {
-                var id = LANNOLOR.Services.Provider.MIKE.Dfs0TimeSeriesRepositoryId.Parse(repositoryId);
+                var id = Dfs0TimeSeriesRepositoryId.Parse(repositoryId);
                 return (tsItem.ItemNumber == id.ItemNo) && (tsItem.Q.EumQuantity.Item == id.EumQuantity.Item);
             }
             
@@ -167,7 +166,7 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
 
         public static bool ContainsRes1DId(this TsItemSet tsItem, Res1DTimeSeriesId tsRepositoryId)
         {
-            var netType = (tsRepositoryId.Type).GetNetElementType();
+            var netType = tsRepositoryId.Type.GetNetElementType();
             // The quantity must agree on its id, EUM unit and EUM item, not only on the item.
             return (tsItem.NetType == netType) && (tsItem.Q.Id == tsRepositoryId.Quantity.Id)
                    && (tsItem.Q.EumQuantity.Unit == tsRepositoryId.Quantity.EumQuantity.Unit)
@@ -177,13 +176,8 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
         public static IList<TsDataId> GetRes1DIds(IEnumerable<string> tsRepositoryIds, TsItemSet tsItem)
         {
             IEnumerable<Res1DTimeSeriesId> resIds =
-                tsRepositoryIds.Select(rId => new
-                                                  {
-                                                      empID = rId,
-                                                      res1DTimseriesID = Res1DTimeSeriesId.Parse(rId)
-                                                  })
-                    .Where(e => ContainsRes1DId(tsItem, e.res1DTimseriesID))
-                    .Select(e => e.res1DTimseriesID);
+                tsRepositoryIds.Select(Res1DTimeSeriesId.Parse)
+                    .Where(id => ContainsRes1DId(tsItem, id));
 
             // The repository part is left null. When the id has no chainage, NaN marks the element
             // as having none.

@@ -243,15 +243,14 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
 
 		private string AdjustElementName(string name)
 		{
-			var rDataSource = DataSource;
-			if (rDataSource.EndsWith(".res1d", true, CultureInfo.InvariantCulture))
+			if (DataSource.EndsWith(".res1d", true, CultureInfo.InvariantCulture))
 			{
 				// For res1d sources the text up to and including the first ':' is removed; without
 				// a ':' IndexOf gives -1 and the whole name is kept.
 				return name.Substring(name.IndexOf(':') + 1);
 			}
 			// NOTICE 'xxx_Interpolated_Gridpoints'
-			if (rDataSource.EndsWith(".prf", true, CultureInfo.InvariantCulture) && name.IndexOf('_') > 0)
+			if (DataSource.EndsWith(".prf", true, CultureInfo.InvariantCulture) && name.IndexOf('_') > 0)
 			{
 				return name.Substring(0, name.IndexOf('_'));
 			}
@@ -469,7 +468,7 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
 
 		#region Header attributes
 
-		private LANNOLOR.Services.GIS.FeatureCollection<string> _header;
+		private FeatureCollection<string> _header;
 
 		public override float GetDeleteValue()
 		{

@@ -125,10 +125,9 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
             else
             {
                 var c = 0;
-                foreach (double d in chainages)
+                foreach (double chainage in chainages)
                 {
-                    var ch = (double)d;
-                    Location lo = new Location(fid, t, ch);
+                    Location lo = new Location(fid, t, chainage);
                     if (data.ContainsKey(lo))
                     {
                         outValue += data[lo];
