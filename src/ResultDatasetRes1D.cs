@@ -281,15 +281,16 @@ namespace LANNOLOR.ResultPresenter.ResultDataService
 			if (sType == StatisticType.None)
 				return null;
 
+			var withoutFeatureIds = fIds == null || fIds.Count < 1;
 			var statisticData = _getStatisticData(nType, q, sType);
 			// A cached entry is reused only without feature ids and when it already holds every
 			// requested data item; otherwise the items are computed and the cache is read again.
-			if (statisticData != null && (fIds == null || fIds.Count < 1) && (statisticData.DataItems & dItems) == dItems)
+			if (statisticData != null && withoutFeatureIds && (statisticData.DataItems & dItems) == dItems)
 				return statisticData;
 
 			// With no feature ids the statistics come from the repositories' precomputed values;
 			// with ids they are computed from each requested series.
-			if (fIds == null || fIds.Count < 1)
+			if (withoutFeatureIds)
 				_CreateStatisticValue(nType, q, dItems);// Time Series Statistic
 			else
 				_CalculateBasicStatistic(fIds, chainagesMap, nType, q); // Temporal/Spatial Statistic
